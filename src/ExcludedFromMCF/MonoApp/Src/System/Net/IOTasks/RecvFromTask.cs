@@ -23,7 +23,7 @@ namespace System.Net.IOTasks
 		private TDes8 _buffDes;
 		private EndPoint _endPoint;
 		private TSockAddr _addr;
-		private SocketFlags _sFlags;
+		private Symbian.Net.Sockets.SocketFlags _sFlags;
 		
 		public RecvFromTask(Socket socket, EndPoint endPoint, byte[] buffer, int offset, int size, System.Net.Sockets.SocketFlags flags)
 		{

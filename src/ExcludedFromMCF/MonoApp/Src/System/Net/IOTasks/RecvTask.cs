@@ -22,7 +22,7 @@ namespace System.Net.IOTasks
 		private Socket _socket;
 
 		private TDes8 _buffDes;
-		private SocketFlags _sFlags;
+		private Symbian.Net.Sockets.SocketFlags _sFlags;
 		private TSockXfrLength _len;
 
 		public RecvTask(Socket socket, byte[] buffer, int offset, int size, System.Net.Sockets.SocketFlags flags)

@@ -1,0 +1,7 @@
+namespace Symbian.Net.Sockets
+{
+    internal enum SocketFlags
+    {
+        None = 0,
+    }
+}
