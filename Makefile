@@ -11,8 +11,11 @@ build:
 stubs:
 	$(MAKE) -C stubs/symbian
 
+# The tests trust their own certificate (tests/data) through SSL_CERT_FILE, which is set only
+# once the packages are restored.
 test: stubs
-	$(RUN) dotnet test tests/Program.Tests.csproj
+	dotnet build tests/Program.Tests.csproj
+	$(RUN) SSL_CERT_FILE=$(CURDIR)/tests/data/localhost.crt dotnet test --no-build tests/Program.Tests.csproj
 
 example: stubs
 	$(RUN) dotnet run --project example/Example.csproj -- $(ARGS)
