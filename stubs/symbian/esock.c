@@ -26,7 +26,7 @@ enum { CONNECTION_OPEN = 1, CONNECTION_STARTED = 2 };
 
 static pthread_mutex_t lock = PTHREAD_MUTEX_INITIALIZER;
 static pthread_once_t poller_once = PTHREAD_ONCE_INIT;
-static int wake_pipe[2];
+static int wake_pipe[2] = { -1, -1 };
 static struct request *pending;
 static struct sock sockets[MAX_SOCKETS];
 static int connections[MAX_CONNECTIONS];
