@@ -12,10 +12,10 @@ stubs:
 	$(MAKE) -C stubs/symbian
 
 # The tests trust their own certificate (tests/data) through SSL_CERT_FILE, which is set only
-# once the packages are restored.
+# once the packages are restored. A test that hangs ends the run after five minutes.
 test: stubs
 	dotnet build tests/Program.Tests.csproj
-	$(RUN) SSL_CERT_FILE=$(CURDIR)/tests/data/localhost.crt dotnet test --no-build tests/Program.Tests.csproj
+	$(RUN) SSL_CERT_FILE=$(CURDIR)/tests/data/localhost.crt dotnet test --no-build --blame-hang-timeout 5min --blame-hang-dump-type none tests/Program.Tests.csproj
 
 example: stubs
 	$(RUN) dotnet run --project example/Example.csproj -- $(ARGS)
