@@ -584,7 +584,6 @@ static int set_int_option(struct sock *s, unsigned name, unsigned level, int val
    interface index. The stand-in's automatic interface (index 0) is loopback, so no traffic leaves the machine. */
 static int set_membership(struct sock *s, unsigned name, const TDesC8 *option)
 {
-	static const uint8_t v4mapped[12] = { 0, 0, 0, 0, 0, 0, 0, 0, 0, 0, 0xff, 0xff };
 	struct ip_mreqn request = { .imr_address.s_addr = htonl(INADDR_LOOPBACK) };
 	uint32_t interfaceIndex;
 	if (DES_LENGTH(option) < 20) return KErrArgument;

@@ -9,7 +9,7 @@
 
 typedef struct { uint8_t bytes[16]; } TIp6Addr;
 
-static const uint8_t v4mapped[12] = { 0, 0, 0, 0, 0, 0, 0, 0, 0, 0, 0xff, 0xff };
+const uint8_t v4mapped[12] = { 0, 0, 0, 0, 0, 0, 0, 0, 0, 0, 0xff, 0xff };
 
 static void set_inet(TSockAddr *self, unsigned family, unsigned port)
 {

@@ -90,7 +90,8 @@ int map_errno(int error);
 /* Ready flags of an fd: KSockSelectRead 1, KSockSelectWrite 2, KSockSelectExcept 4. */
 unsigned ready_flags(int fd);
 
-/* insock.c: TInetAddr to and from Linux socket addresses. */
+/* insock.c: the prefix of an IPv4 address mapped into IPv6, and TInetAddr to and from Linux socket addresses. */
+extern const uint8_t v4mapped[12];
 int tinetaddr_to_sockaddr(const TSockAddr *address, struct sockaddr_storage *sa, socklen_t *length);
 void tinetaddr_from_sockaddr(TSockAddr *address, const struct sockaddr_storage *sa);
 
