@@ -23,6 +23,7 @@ public class DatagramTests
         EndPoint from = new IPEndPoint(IPAddress.Any, 0);
         Assert.Equal(4, receiver.ReceiveFrom(buffer, ref from));
         Assert.Equal("ping", Encoding.ASCII.GetString(buffer, 0, 4));
+        Assert.Equal(sender.LocalEndPoint, from);
 
         sender.SendTo(Ascii("second"), receiver.LocalEndPoint);
         Assert.Equal(6, receiver.Receive(buffer));

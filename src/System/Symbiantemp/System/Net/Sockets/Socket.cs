@@ -1227,6 +1227,7 @@ namespace System.Net.Sockets
 				
 			RecvFromTask recvFrom = new RecvFromTask(this, remoteEP, buffer, offset, size, socketFlags);
 			object retVal = recvFrom.Invoke();
+			remoteEP = recvFrom.EndPoint;
 			return retVal == null ? 0 : (int)retVal;
 		}
 		
