@@ -74,6 +74,13 @@ static void complete(TRequestStatus *status, int code)
 	__atomic_store_n(&status->iStatus, code, __ATOMIC_RELEASE);
 }
 
+/* Issues a request that completes at once with the given code. */
+static void complete_now(TRequestStatus *status, int code)
+{
+	status->iStatus = KRequestPending;
+	complete(status, code);
+}
+
 static void wake(void)
 {
 	char c = 0;
@@ -182,12 +189,8 @@ static void submit_on(const RSubSessionBase *self, struct request *r)
 	r->sock = self->iSubSessionHandle;
 	r->fd = s ? s->fd : -1;
 	stub_unlock();
-	if (r->fd < 0) {
-		r->status->iStatus = KRequestPending;
-		complete(r->status, KErrBadHandle);
-		return;
-	}
-	request_submit(r);
+	if (r->fd < 0) complete_now(r->status, KErrBadHandle);
+	else request_submit(r);
 }
 
 /* ---- RSocketServ ---- */
@@ -388,12 +391,8 @@ static int attempt_connect(struct request *r)
 void rsocket_connect(RSubSessionBase *self, TSockAddr *address, TRequestStatus *status)
 {
 	struct request r = { .attempt = attempt_connect, .status = status, .kind = R_CONNECT, .events = POLLOUT };
-	if (tinetaddr_to_sockaddr(address, &r.to, &r.tolen) != KErrNone) {
-		status->iStatus = KRequestPending;
-		complete(status, KErrNotSupported);
-		return;
-	}
-	submit_on(self, &r);
+	if (tinetaddr_to_sockaddr(address, &r.to, &r.tolen) != KErrNone) complete_now(status, KErrNotSupported);
+	else submit_on(self, &r);
 }
 
 static int attempt_accept(struct request *r)
@@ -440,12 +439,8 @@ void rsocket_send_to(RSubSessionBase *self, TDesC8 *data, TSockAddr *address, un
 {
 	struct request r = { .attempt = attempt_send, .status = status, .kind = R_SENDTO, .events = POLLOUT,
 			     .des = data, .xfr = length, .flags = flags };
-	if (tinetaddr_to_sockaddr(address, &r.to, &r.tolen) != KErrNone) {
-		status->iStatus = KRequestPending;
-		complete(status, KErrNotSupported);
-		return;
-	}
-	submit_on(self, &r);
+	if (tinetaddr_to_sockaddr(address, &r.to, &r.tolen) != KErrNone) complete_now(status, KErrNotSupported);
+	else submit_on(self, &r);
 }
 
 static int attempt_recv(struct request *r)
@@ -491,8 +486,7 @@ void rsocket_ioctl(RSubSessionBase *self, unsigned command, TRequestStatus *stat
 	struct request r = { .attempt = attempt_select, .status = status, .kind = R_SELECT, .des = buffer };
 	(void)level;
 	if (command != KIOctlSelect || !buffer || DES_LENGTH(buffer) < (int)sizeof r.flags) {
-		status->iStatus = KRequestPending;
-		complete(status, command != KIOctlSelect ? KErrNotSupported : KErrArgument);
+		complete_now(status, command != KIOctlSelect ? KErrNotSupported : KErrArgument);
 		return;
 	}
 	memcpy(&r.flags, buffer->ptr, sizeof r.flags);
@@ -506,13 +500,12 @@ void rsocket_shutdown(RSubSessionBase *self, int how, TRequestStatus *status)
 	static const int hows[] = { SHUT_RDWR, SHUT_RD, SHUT_WR, SHUT_RDWR };
 	struct sock *s;
 	int code;
-	status->iStatus = KRequestPending;
 	stub_lock();
 	s = socket_entry(self);
 	code = !s ? KErrBadHandle : how < 0 || how > 3 ? KErrArgument
 		: shutdown(s->fd, hows[how]) ? map_errno(errno) : KErrNone;
 	stub_unlock();
-	complete(status, code);
+	complete_now(status, code);
 }
 
 void rsocket_cancel_connect(RSubSessionBase *self) { request_cancel(self->iSubSessionHandle, NULL, 1u << R_CONNECT); }
