@@ -44,14 +44,8 @@ int tinetaddr_input(TSockAddr *self, TDesC16 *text)
 {
 	char ascii[INET6_ADDRSTRLEN];
 	uint8_t bytes[16];
-	int i, length = DES_LENGTH(text);
 	unsigned port = self->port;
-	if (length >= (int)sizeof ascii) return KErrArgument;
-	for (i = 0; i < length; i++) {
-		if (text->ptr[i] > 127) return KErrArgument;
-		ascii[i] = (char)text->ptr[i];
-	}
-	ascii[length] = 0;
+	if (des16_to_utf8(text, ascii, sizeof ascii) < 0) return KErrArgument;
 	if (inet_pton(AF_INET, ascii, bytes) == 1) {
 		uint32_t address;
 		memcpy(&address, bytes, sizeof address);

@@ -49,25 +49,9 @@ static int read_wav(FILE *file, int *duration)
 CPlayer *player_newl(TDesC16 *fileName)
 {
 	char path[4096];
-	size_t n = 0;
-	int i, length = DES_LENGTH(fileName);
 	CPlayer *self = calloc(1, sizeof *self);
 	FILE *file;
-	for (i = 0; i < length && n + 4 < sizeof path; i++) {
-		unsigned c = fileName->ptr[i];
-		if (c < 0x80) {
-			path[n++] = (char)c;
-		} else if (c < 0x800) {
-			path[n++] = (char)(0xC0 | c >> 6);
-			path[n++] = (char)(0x80 | (c & 0x3F));
-		} else {
-			path[n++] = (char)(0xE0 | c >> 12);
-			path[n++] = (char)(0x80 | (c >> 6 & 0x3F));
-			path[n++] = (char)(0x80 | (c & 0x3F));
-		}
-	}
-	path[n] = 0;
-	if (!(file = fopen(path, "rb"))) {
+	if (des16_to_utf8(fileName, path, sizeof path) < 0 || !(file = fopen(path, "rb"))) {
 		self->error = KErrNotFound;
 		return self;
 	}

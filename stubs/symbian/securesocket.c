@@ -24,13 +24,10 @@ static const unsigned all_requests = 1u << R_TLS_HANDSHAKE | 1u << R_TLS_SEND | 
 
 CSecureSocket *csecuresocket_newl(RSubSessionBase *socket, TDesC16 *protocol)
 {
-	static const char tls[] = "TLS1.0";
+	char name[8];
 	CSecureSocket *self;
 	struct sock *s;
-	int i;
-	if (DES_LENGTH(protocol) != (int)sizeof tls - 1) return NULL;
-	for (i = 0; tls[i]; i++)
-		if (protocol->ptr[i] != (uint16_t)tls[i]) return NULL;
+	if (des16_to_utf8(protocol, name, sizeof name) < 0 || strcmp(name, "TLS1.0")) return NULL;
 
 	self = calloc(1, sizeof *self);
 	stub_lock();

@@ -90,6 +90,9 @@ int map_errno(int error);
 /* Ready flags of an fd: KSockSelectRead 1, KSockSelectWrite 2, KSockSelectExcept 4. */
 unsigned ready_flags(int fd);
 
+/* euser.c: copies a 16-bit descriptor into a NUL-terminated UTF-8 string; its length, or -1 when it does not fit. */
+int des16_to_utf8(const TDesC16 *text, char *out, size_t size);
+
 /* insock.c: the prefix of an IPv4 address mapped into IPv6, and TInetAddr to and from Linux socket addresses. */
 extern const uint8_t v4mapped[12];
 int tinetaddr_to_sockaddr(const TSockAddr *address, struct sockaddr_storage *sa, socklen_t *length);
