@@ -37,20 +37,19 @@ public class DatagramTests
         using Socket receiver = Udp();
         byte[] buffer = new byte[64];
         EndPoint from = new IPEndPoint(IPAddress.Any, 0);
-        ManualResetEventSlim received = new ManualResetEventSlim();
-        int count = 0;
-        receiver.BeginReceiveFrom(buffer, 0, buffer.Length, SocketFlags.None, ref from, result =>
-        {
-            count = receiver.EndReceiveFrom(result, ref from);
-            received.Set();
-        }, null);
+        IAsyncResult pending = receiver.BeginReceiveFrom(buffer, 0, buffer.Length, SocketFlags.None, ref from, null, null);
 
         byte[] data = Ascii("datagram");
-        IAsyncResult sent = Await(callback => sender.BeginSendTo(data, 0, data.Length, SocketFlags.None, receiver.LocalEndPoint, callback, "sendto"));
-        Assert.Equal("sendto", sent.AsyncState);
-        Assert.Equal(data.Length, sender.EndSendTo(sent));
+        Task<IAsyncResult> send = Task.Run(async () =>
+        {
+            await Task.Delay(300);
+            return Await(callback => sender.BeginSendTo(data, 0, data.Length, SocketFlags.None, receiver.LocalEndPoint, callback, "sendto"));
+        });
+        int count = receiver.EndReceiveFrom(pending, ref from);
 
-        Assert.True(received.Wait(Bound));
+        Assert.True(send.Wait(Bound));
+        Assert.Equal("sendto", send.Result.AsyncState);
+        Assert.Equal(data.Length, sender.EndSendTo(send.Result));
         Assert.Equal("datagram", Encoding.ASCII.GetString(buffer, 0, count));
         Assert.Equal(sender.LocalEndPoint, from);
     }

@@ -1292,12 +1292,11 @@ namespace System.Net.Sockets
 			if (asyncResult == null)
 				throw new ArgumentNullException("asyncResult");
 
-			endPoint = ((RecvFromTask) asyncRecvTask).EndPoint;
-			
 			object retVal;
 			try
 			{
 				retVal = asyncRecvTask.EndInvoke (asyncResult);
+				endPoint = ((RecvFromTask) asyncRecvTask).EndPoint;
 			}
 			finally
 			{
