@@ -57,6 +57,22 @@ public class HttpTaskTests
     }
 
     [Fact]
+    public void AResponseCutShortEndsTheTaskWithWhatCame()
+    {
+        var (listener, socket) = Connect();
+        Task<string> server = Serve(listener, "HTTP/1.0 200 OK\r\n");
+        HTTPRequestTask task = new HTTPRequestTask(socket, Ascii(Request), true);
+
+        IAsyncResult result = task.BeginInvoke(null, null);
+
+        Assert.True(result.AsyncWaitHandle.WaitOne(Bound), "the task did not end");
+        Assert.Equal("HTTP/1.0 200 OK\r\n", task.EndInvoke(result));
+        Assert.True(server.Wait(Bound));
+        socket.Close();
+        listener.Stop();
+    }
+
+    [Fact]
     public void WithoutAResponseTheTaskEndsOnceTheRequestIsSent()
     {
         var (listener, socket) = Connect();

@@ -50,6 +50,19 @@ public class OptionTests
     }
 
     [Fact]
+    public void AnAcceptedSocketMapsItsOptionsAsTheSocketsItWasMadeLike()
+    {
+        using Socket listener = Listener();
+        var (client, server) = Pair(listener);
+        using (client)
+        using (server)
+        {
+            server.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.KeepAlive, 1);
+            Assert.NotEqual(0, server.GetSocketOption(SocketOptionLevel.Socket, SocketOptionName.KeepAlive));
+        }
+    }
+
+    [Fact]
     public void UnsupportedOptionsThrowSocketException()
     {
         using Socket socket = Tcp();

@@ -27,8 +27,11 @@ public class SocketStateTests
             Assert.True(server.Poll(0, SelectMode.SelectWrite));
             Assert.False(server.Poll(0, SelectMode.SelectError));
 
-            client.Send(Ascii("waiting"));
+            Assert.False(server.Poll(1000, SelectMode.SelectError));
+            Task sending = Task.Run(async () => { await Task.Delay(100); client.Send(Ascii("waiting")); });
+            Assert.True(server.Poll((int)Bound.TotalMicroseconds, SelectMode.SelectRead));
 
+            Assert.True(sending.Wait(Bound));
             Assert.True(SpinWait.SpinUntil(() => server.Available == 7, Bound));
             Assert.True(server.Poll(0, SelectMode.SelectRead));
         }

@@ -51,6 +51,22 @@ public class SoundPlayerTests
         player.Stop();
 
         Assert.Equal(0, player.GetError());
+        bool disposed = false;
+        player.Disposed += (sender, e) => disposed = true;
+        player.Dispose();
+        Assert.True(disposed);
+    }
+
+    [Fact]
+    public void ASoundNamedAfterConstructionIsLoadedWhenPlayed()
+    {
+        SoundPlayer player = new SoundPlayer();
+        player.SoundLocation = Wav(100);
+
+        player.Play();
+
+        Assert.True(player.IsLoadCompleted);
+        Assert.Equal(0, player.GetError());
     }
 
     [Fact]

@@ -6,6 +6,7 @@ using System.Net.Sockets;
 using System.Threading;
 using Xunit;
 using static Loopback;
+using RecvTask = symbian::System.Net.IOTasks.RecvTask;
 using Socket = symbian::System.Net.Sockets.Socket;
 
 public class TcpTests
@@ -35,6 +36,42 @@ public class TcpTests
         Assert.False(client.Connected);
         Assert.Equal(0, server.Receive(new byte[8]));
         Assert.False(server.Connected);
+    }
+
+    [Fact]
+    public void AnIPv6ConnectionReportsItsEndPoints()
+    {
+        using Socket listener = new Socket(AddressFamily.InterNetworkV6, SocketType.Stream, ProtocolType.Tcp);
+        listener.Bind(new IPEndPoint(IPAddress.IPv6Loopback, 0));
+        listener.Listen(1);
+        IPEndPoint listening = (IPEndPoint)listener.LocalEndPoint;
+        Assert.Equal(IPAddress.IPv6Loopback, listening.Address);
+
+        using Socket client = new Socket(AddressFamily.InterNetworkV6, SocketType.Stream, ProtocolType.Tcp);
+        client.Connect(listening);
+        using Socket server = listener.Accept();
+        Assert.Equal(listening, client.RemoteEndPoint);
+        Assert.Equal(client.LocalEndPoint, server.RemoteEndPoint);
+    }
+
+    [Fact]
+    public void ATaskRunsAgainAfterItWasCancelledOrCompleted()
+    {
+        using Socket listener = Listener();
+        var (client, server) = Pair(listener);
+        using (client)
+        using (server)
+        {
+            byte[] buffer = new byte[8];
+            RecvTask receive = new RecvTask(server, buffer, 0, buffer.Length, SocketFlags.None);
+            receive.CancelInvoke(receive.BeginInvoke(null, null));
+
+            client.Send(Ascii("one"));
+            Assert.Equal(3, receive.Invoke());
+            client.Send(Ascii("two"));
+            Assert.Equal(3, receive.Invoke());
+            Assert.Equal("two", System.Text.Encoding.ASCII.GetString(buffer, 0, 3));
+        }
     }
 
     [Fact]

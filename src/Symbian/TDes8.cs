@@ -4,6 +4,7 @@ namespace Symbian
 
     /// <summary>
     /// Symbian's TPtr8: a modifiable 8-bit descriptor over a managed buffer, which the host fills.
+    /// The caller keeps the buffer pinned from before the descriptor is made until the host is done with it.
     /// </summary>
     [StructLayout(LayoutKind.Sequential)]
     internal unsafe struct TDes8

@@ -4,6 +4,7 @@ namespace Symbian
 
     /// <summary>
     /// Symbian's TPtrC16: a constant 16-bit descriptor pointing at the characters of a string.
+    /// The caller keeps the string pinned from before the descriptor is made until the host is done with it.
     /// </summary>
     [StructLayout(LayoutKind.Sequential)]
     internal unsafe struct TPtrC16

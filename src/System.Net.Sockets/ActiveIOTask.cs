@@ -2,12 +2,14 @@ namespace Symbian.Net
 {
     using System;
     using System.IO;
+    using System.Runtime.InteropServices;
     using System.Threading;
 
     internal abstract class ActiveIOTask
     {
         private AsyncMethodResult result;           // AsyncResult object of the last invocation, kept for cancel
         private CActive activeObject;              // CActive object used to schedule the operation
+        private GCHandle pinnedBuffer;             // The buffer a request's descriptor points at, pinned until the task is collected
 
         public bool InvokeRequired
         {
@@ -18,6 +20,19 @@ namespace Symbian.Net
             get { return result; }
         }
 
+        ~ActiveIOTask()
+        {
+            if (pinnedBuffer.IsAllocated)
+            {
+                pinnedBuffer.Free();
+            }
+        }
+
+        // Pins the buffer before a descriptor takes its address, so that the host reads and writes it in place.
+        internal void Pin(object buffer)
+        {
+            pinnedBuffer = GCHandle.Alloc(buffer, GCHandleType.Pinned);
+        }
 
         public IAsyncResult BeginInvoke(AsyncCallback callback, object state)
         {
@@ -101,6 +116,7 @@ namespace Symbian.Net
             {
                 activeObject.Cancel();
                 ((CBase)activeObject).Dispose();
+                activeObject = null;
             }
         }
 
@@ -163,6 +179,7 @@ namespace Symbian.Net
             finally
             {
                 ((CBase)activeObject).Dispose();
+                activeObject = null;
             }
 
             //This method does never throw exceptions

@@ -19,6 +19,12 @@ namespace Symbian.Net
         {
             get { return task.InvokeRequired; }
         }
+
+        protected void Pin(object buffer)
+        {
+            task.Pin(buffer);
+        }
+
         public IAsyncResult BeginInvoke(int timeout, AsyncCallback callback, object state)
         {
             task.Timeout = timeout;

@@ -40,7 +40,12 @@ namespace Symbian.Net.Sockets
                     {
                         RConnection connection = new RConnection();
                         Utility.MapSocketErrorToSocketException(Open(connection, RSocketServ.DefaultInstance(), (uint)AddressFamily.InterNetwork));
-                        Utility.MapSocketErrorToSocketException(Start(connection));
+                        int error = Start(connection);
+                        if (error != 0)
+                        {
+                            Close(connection);
+                        }
+                        Utility.MapSocketErrorToSocketException(error);
                         defaultConnection = connection;
                     }
                     return defaultConnection;

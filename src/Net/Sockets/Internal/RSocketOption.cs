@@ -122,7 +122,7 @@ namespace Symbian.Net.Sockets
                 case System.Net.Sockets.SocketOptionName.ReceiveTimeout:
                     throw new SocketException(WinsockError.WSAENOPROTOOPT, SocketOptionNoProtocolOptionError);
             }
-            throw new SocketException(WinsockError.WSAESOCKTNOSUPPORT, SocketOptionNotSupportedError);
+            throw new SocketException(WinsockError.WSAENOPROTOOPT, SocketOptionNotSupportedError);
         }
 
         private static void DoSilentSocketOptionLevelChanges(RSocketState state, ref RSocketOption option)

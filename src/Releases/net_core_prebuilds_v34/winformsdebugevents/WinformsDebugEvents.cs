@@ -28,7 +28,7 @@ namespace System.Diagnostics
 			get { return depth; }
 		}
 
-		private static byte [] bytesToWrite = new byte [512];
+		private static byte [] bytesToWrite = new byte [1024];
 		private static int nextIntName = 0;
 		
 		private static Hashtable classNameIntName = new Hashtable();

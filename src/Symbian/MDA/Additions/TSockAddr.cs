@@ -54,8 +54,14 @@ namespace Symbian.Net.Sockets
         {
             TSockAddr ret = new TSockAddr();
             TInetAddrNativeConstructor(ref ret);
-            TPtrC16 text = new TPtrC16(ipAddress.ToString());
-            int error = TInetAddrInput(ref ret, ref text);
+            string address = ipAddress.ToString();
+            int error;
+            // Pinned, so that the host reads the text where the descriptor points
+            fixed (char* pinned = address)
+            {
+                TPtrC16 text = new TPtrC16(address);
+                error = TInetAddrInput(ref ret, ref text);
+            }
 
             if (error != 0)
             {

@@ -135,7 +135,9 @@ namespace Symbian.Net.Sockets
 
                 if (ipEndPoint.Address.AddressFamily == System.Net.Sockets.AddressFamily.InterNetworkV6)
                 {
-                    return TSockAddr.CreateTInetAddress(ipEndPoint.Address);
+                    TSockAddr ip6Address = TSockAddr.CreateTInetAddress(ipEndPoint.Address);
+                    ip6Address.Port = (uint)ipEndPoint.Port;
+                    return ip6Address;
                 }
                 throw new NotSupportedException("Address family not supported.");
             }
@@ -168,8 +170,15 @@ namespace Symbian.Net.Sockets
                 default:
                     break;
                 case AddressFamily.InterNetwork:
-                case AddressFamily.InterNetwork6:
                     return new System.Net.IPEndPoint(MapToIpv4Address(address.Address), (int)address.Port);
+                case AddressFamily.InterNetwork6:
+                    // TInetAddr keeps an IPv6 address in network order at offset 16, after the descriptor header, family and port
+                    byte[] ip6Address = new byte[16];
+                    for (int i = 0; i < ip6Address.Length; i++)
+                    {
+                        ip6Address[i] = address[16 + i];
+                    }
+                    return new System.Net.IPEndPoint(new System.Net.IPAddress(ip6Address), (int)address.Port);
             }
 
             System.Exception exception = new NotImplementedException();

@@ -157,11 +157,15 @@ namespace System.Media {
 		#region Methods
 	
 		protected override void Dispose (bool disposing) {
+			base.Dispose (disposing);
 		}
 				
-		public void Load() {
-			TPtrC16 desc = new TPtrC16 (soundLocation);
-			_this = NewL(ref desc);
+		public unsafe void Load() {
+			// Pinned, so that the host reads the name where the descriptor points
+			fixed (char* pinned = soundLocation) {
+				TPtrC16 desc = new TPtrC16 (soundLocation);
+				_this = NewL(ref desc);
+			}
 		}
 
 		public void LoadAsync()
@@ -182,6 +186,9 @@ namespace System.Media {
 		}
 		
 		public void Play() {
+			// Loads SoundLocation first when nothing is loaded yet
+			if (_this == 0)
+				Load ();
 			PlayExtern(_this);
 		}
 		

@@ -244,6 +244,7 @@ namespace System.Net.Sockets
 			socket_type = type;
 			protocol_type = proto;
 			rsocket = sock;
+			socketState = new RSocketState (type, family, proto);
 			
 			connected = true;
 		}
@@ -1382,17 +1383,21 @@ namespace System.Net.Sockets
 		/// <exception cref="SocketException">An error occurred when attempting to access the <see cref="Socket"/>.</exception>
 		/// <exception cref="ObjectDisposedException">The <see cref="Socket"/> has been closed.</exception>
 		public 
-		void GetSocketOption (SocketOptionLevel level, SocketOptionName name, byte[] opt_value)
+		unsafe void GetSocketOption (SocketOptionLevel level, SocketOptionName name, byte[] opt_value)
 		{
 			DisposedClosedCheck();
 			
-			TDes8 optValDes = new TDes8(
-				opt_value, 0, opt_value.Length, opt_value.Length);
-			
-			RSocketOption opt = RSocketOption.CreateSocketOption(socketState, level, name);
-			
-			int err = rsocket.GetOpt((uint) opt.Name, (uint) opt.Level, ref optValDes);
-			Utility.MapSocketErrorToSocketException(err);
+			// Pinned, so that the host writes the option where the descriptor points
+			fixed (byte *pinned = opt_value)
+			{
+				TDes8 optValDes = new TDes8(
+					opt_value, 0, opt_value.Length, opt_value.Length);
+				
+				RSocketOption opt = RSocketOption.CreateSocketOption(socketState, level, name);
+				
+				int err = rsocket.GetOpt((uint) opt.Name, (uint) opt.Level, ref optValDes);
+				Utility.MapSocketErrorToSocketException(err);
+			}
 		}
 		
 		/// <summary>
@@ -1588,18 +1593,22 @@ namespace System.Net.Sockets
 		{
 			TRequestStatus iStatus = new TRequestStatus();
 			TDes8 iValue;
-			iValue = new TDes8(inValue);
-			rsocket.Ioctl((uint) command, ref iStatus, ref iValue, 0);
-			Symbian.Utilities.WaitForRequestSuccess(ref iStatus);
-			int count = iValue.Length;
-			if (outValue != null)
+			// Pinned, so that the host writes the result where the descriptor points while the call waits
+			fixed (byte *pinned = inValue)
 			{
-				for(int i = 0; i < count && i < outValue.Length; i++)
+				iValue = new TDes8(inValue);
+				rsocket.Ioctl((uint) command, ref iStatus, ref iValue, 0);
+				Symbian.Utilities.WaitForRequestSuccess(ref iStatus);
+				int count = iValue.Length;
+				if (outValue != null)
 				{
-							outValue[i] = iValue.Data[i];
+					for(int i = 0; i < count && i < outValue.Length; i++)
+					{
+								outValue[i] = iValue.Data[i];
+					}
 				}
+				return count;
 			}
-			return count;
 		}
 		
 		/// <summary>
@@ -1646,7 +1655,15 @@ namespace System.Net.Sockets
 																 Symbian.Net.Sockets.SocketOptionName.KSOSelectPoll);
 			
 			int retVal = 0;
+			uint wanted = mode == SelectMode.SelectRead ? RSocket.KSockSelectRead : mode == SelectMode.SelectWrite ? RSocket.KSockSelectWrite : RSocket.KSockSelectExcept;
+			long started = System.Diagnostics.Stopwatch.GetTimestamp();
 			Utility.MapSocketErrorToSocketException(rsocket.GetOpt((uint) opt.Name, (uint) opt.Level, ref retVal));
+			// Looks again until the status matches the mode or time_us has passed; a negative time_us waits without end
+			while ((retVal & wanted) == 0 && (time_us < 0 || System.Diagnostics.Stopwatch.GetElapsedTime(started).TotalMicroseconds < time_us))
+			{
+				System.Threading.Thread.Sleep(1);
+				Utility.MapSocketErrorToSocketException(rsocket.GetOpt((uint) opt.Name, (uint) opt.Level, ref retVal));
+			}
 			
 			switch (mode)
 			{
@@ -1792,10 +1809,16 @@ namespace System.Net.Sockets
 		internal
 		void EndSecureSocketHandshake(IAsyncResult asyncResult)
 		{
-			asyncSecureHandshakeTask.EndInvoke(asyncResult);
+			try
+			{
+				asyncSecureHandshakeTask.EndInvoke(asyncResult);
 			
-	  		socketSecured = true;
-			asyncSecureHandshakeTask = null;
+	  			socketSecured = true;
+			}
+			finally
+			{
+				asyncSecureHandshakeTask = null;
+			}
 		}		
 
 		internal

@@ -38,6 +38,7 @@ namespace System.Net.IOTasks
 		// Map the result of the asynchronous call to a return type.
 		protected override object Run(Symbian.Error status) {
 			if (status != Symbian.Error.KErrNone) {
+				((IDisposable) _rsocket).Dispose ();
 				Utility.MapSocketErrorToSocketException ((int) status);
 			}
 
@@ -46,7 +47,7 @@ namespace System.Net.IOTasks
 		
 		protected override void DoCancel()
 		{
-			_rsocket.CancelAccept();
+			_socket.rsocket.CancelAccept();
 		}
 	}
 }

@@ -49,7 +49,8 @@ namespace System.Net.IOTasks
 			int bytesReceived = (int) returnValue;
 			_responseString += Encoding.ASCII.GetString (_buffer, 0, bytesReceived);
 
-			if (_responseString.IndexOf ("\r\n\r\n") > -1)
+			// A receive of no bytes: the peer closed before the head ended
+			if (bytesReceived == 0 || _responseString.IndexOf ("\r\n\r\n") > -1)
 				return null;
 
 			return asyncReceiveResult = _socket.BeginReceive (_buffer, 0, _buffer.Length, System.Net.Sockets.SocketFlags.None, null, null);

@@ -30,6 +30,7 @@ namespace System.Net.IOTasks
 			_socket = socket;
 			_endPoint = endPoint;
 			_addr = Utility.CreateFromEndPoint (_endPoint);
+			Pin (buffer);
 			_buffDes = new TDes8(buffer, offset, size);
 			_sFlags = Utility.MapToSymbianSocketFlags(flags);
 		}

@@ -29,6 +29,7 @@ namespace System.Net.IOTasks
 		public RecvTimeoutTask(Socket socket, byte[] buffer, int offset, int size, System.Net.Sockets.SocketFlags flags)
 		{
 			_socket = socket;
+			Pin (buffer);
 			_buffDes = new TDes8 (buffer, offset, size);
 			_sFlags = Utility.MapToSymbianSocketFlags (flags);
 			_len = TSockXfrLength.BlankSocketTransferLength;

@@ -21,6 +21,7 @@ namespace System.Net.IOTasks
 		public unsafe SecureHandshakeTask(CSecureSocket csecureSocket, byte[] serverNameBytes)
 		{
 			_csecureSocket = csecureSocket;
+			Pin (serverNameBytes);
 			fixed (byte* ptr = serverNameBytes) {
 				_serverName = new TDesC8(ptr, serverNameBytes.Length);
 			}

@@ -26,6 +26,7 @@ namespace System.Net.IOTasks
 		public SecureRecvTask(CSecureSocket csecureSocket, byte[] buffer, int offset, int size)
 		{
 			_csecureSocket = csecureSocket;
+			Pin (buffer);
 			_buffDes = new TDes8 (buffer, offset, size);
 			_len = TSockXfrLength.BlankSocketTransferLength;
 		}

@@ -26,6 +26,7 @@ namespace System.Net.IOTasks
 		public unsafe SecureSendTask(CSecureSocket csecureSocket, byte[] buffer, int offset, int size)
 		{
 			_csecureSocket = csecureSocket;
+			Pin (buffer);
 			fixed (byte* ptr = buffer) {
 				_buffDes = new TDesC8 (ptr + offset, size);
 			}

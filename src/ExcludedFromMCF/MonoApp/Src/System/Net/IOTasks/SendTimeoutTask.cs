@@ -29,6 +29,7 @@ namespace System.Net.IOTasks
 		public unsafe SendTimeoutTask(Socket socket, byte[] buffer, int offset, int size, System.Net.Sockets.SocketFlags flags)
 		{
 			_socket = socket;
+			Pin (buffer);
 			fixed (byte* ptr = buffer) {
 				_buffDes = new TDesC8 (ptr + offset, size);
 			}

@@ -29,6 +29,7 @@ namespace System.Net.IOTasks
 		{
 			_socket = socket;
 			_addr = Utility.CreateFromEndPoint (endPoint);
+			Pin (buffer);
 			fixed (byte* ptr = buffer) {
 				_buffDes = new TDesC8 (ptr + offset, size);
 			}
