@@ -172,13 +172,11 @@ namespace Symbian.Net.Sockets
                 case AddressFamily.InterNetwork:
                     return new System.Net.IPEndPoint(MapToIpv4Address(address.Address), (int)address.Port);
                 case AddressFamily.InterNetwork6:
-                    // TInetAddr keeps an IPv6 address in network order at offset 16, after the descriptor header, family and port
-                    byte[] ip6Address = new byte[16];
-                    for (int i = 0; i < ip6Address.Length; i++)
+                    unsafe
                     {
-                        ip6Address[i] = address[16 + i];
+                        TIp6Addr ip6Address = TSockAddr.Ip6Address(ref address);
+                        return new System.Net.IPEndPoint(new System.Net.IPAddress(new ReadOnlySpan<byte>(&ip6Address, sizeof(TIp6Addr))), (int)address.Port);
                     }
-                    return new System.Net.IPEndPoint(new System.Net.IPAddress(ip6Address), (int)address.Port);
             }
 
             System.Exception exception = new NotImplementedException();
