@@ -199,17 +199,16 @@ namespace System.Media {
 		
 		internal void SetVolume(int value)
 		{
-			int vol = MaxVolumeExtern(_this);
-			int volume = (int)((vol/10.0f)* value);
+			int maxVolume = MaxVolumeExtern(_this);
+			int volume = (int)((maxVolume/10.0f)* value);
 			SetVolumeExtern(_this, volume);
 		}
 		
 		internal int GetVolume()
 		{
 			float volume = GetVolumeExtern(_this);
-			float vol = MaxVolumeExtern(_this);
-			int v = (int)((volume / vol) * 10);
-			return v;
+			float maxVolume = MaxVolumeExtern(_this);
+			return (int)((volume / maxVolume) * 10);
 		}
 		
 		public void Stop() {

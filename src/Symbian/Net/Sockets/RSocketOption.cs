@@ -74,7 +74,7 @@ namespace Symbian.Net.Sockets
             {
                 case System.Net.Sockets.SocketOptionName.AddMembership:
                     return SocketOptionName.KSoIp6JoinGroup;
-                case System.Net.Sockets.SocketOptionName.AcceptConnection:
+                case System.Net.Sockets.SocketOptionName.HeaderIncluded:
                     return SocketOptionName.KSoHeaderIncluded;
                 case System.Net.Sockets.SocketOptionName.DropMembership:
                     return SocketOptionName.KSoIp6LeaveGroup;
@@ -84,9 +84,9 @@ namespace Symbian.Net.Sockets
                     return SocketOptionName.KSoIp6MulticastLoop;
                 case System.Net.Sockets.SocketOptionName.MulticastTimeToLive:
                     return SocketOptionName.KSoIp6MulticastHops;
-                case System.Net.Sockets.SocketOptionName.Debug:
+                case System.Net.Sockets.SocketOptionName.IPOptions:
                     return SocketOptionName.KSoIpOptions;
-                case System.Net.Sockets.SocketOptionName.ReuseAddress:
+                case System.Net.Sockets.SocketOptionName.IpTimeToLive:
                     return SocketOptionName.KSoIpTTL;
                 case System.Net.Sockets.SocketOptionName.TypeOfService:
                     return SocketOptionName.KSoIpTOS;

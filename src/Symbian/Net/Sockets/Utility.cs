@@ -111,15 +111,15 @@ namespace Symbian.Net.Sockets
                 bytePointer[i] = symbianAddress[i];
             }
 
-            uint uint1 = addr & 0xff;
+            uint byte0 = addr & 0xff;
             addr = (uint)addr >> 8;
-            uint uint2 = addr & 0xff;
+            uint byte1 = addr & 0xff;
             addr = (uint)addr >> 8;
-            uint uint3 = addr & 0xff;
+            uint byte2 = addr & 0xff;
             addr = (uint)addr >> 8;
-            uint uint4 = addr & 0xff;
+            uint byte3 = addr & 0xff;
             addr = (uint)addr >> 8;
-            return new System.Net.IPAddress(((((((uint1 << 8) + uint2) << 8) + uint3) << 8) + uint4));
+            return new System.Net.IPAddress(((((((byte0 << 8) + byte1) << 8) + byte2) << 8) + byte3));
         }
 
 

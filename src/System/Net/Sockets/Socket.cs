@@ -1521,11 +1521,11 @@ namespace System.Net.Sockets
 
 		private unsafe void SetMulticastOption (RSocketState socketState, SocketOptionName optionName, MulticastOption mc)
 		{
-			TIp6Mreq thembo = Utility.CreateFromMulticastOption(mc);
+			TIp6Mreq membershipRequest = Utility.CreateFromMulticastOption(mc);
 			int optVal_Len = sizeof(TIp6Mreq);
 
 			
-			TDesC8 optVal = new TDesC8 ((byte*) &thembo, optVal_Len);
+			TDesC8 optVal = new TDesC8 ((byte*) &membershipRequest, optVal_Len);
 			
 			RSocketOption opt = RSocketOption.CreateSocketOption(socketState, SocketOptionLevel.IP, optionName);
 			Utility.MapSocketErrorToSocketException(rsocket.SetOpt((uint) opt.Name, (uint) opt.Level, ref optVal));
@@ -1550,11 +1550,11 @@ namespace System.Net.Sockets
 		/// </remarks>
 		private unsafe void SetIPv6MulticastOption (RSocketState socketState, SocketOptionName optionName, IPv6MulticastOption mc)
 		{
-			TIp6Mreq thembo = Utility.CreateFromIPv6MulticastOption(mc);
+			TIp6Mreq membershipRequest = Utility.CreateFromIPv6MulticastOption(mc);
 			int optVal_Len = sizeof(TIp6Mreq);
 
 			
-			TDesC8 optVal = new TDesC8 ((byte*) &thembo, optVal_Len);
+			TDesC8 optVal = new TDesC8 ((byte*) &membershipRequest, optVal_Len);
 			
 			RSocketOption opt = RSocketOption.CreateSocketOption(socketState, SocketOptionLevel.IP, optionName);
 			Utility.MapSocketErrorToSocketException(rsocket.SetOpt((uint) opt.Name, (uint) opt.Level, ref optVal));
