@@ -115,7 +115,7 @@ namespace Symbian.Net
             if (activeObject != null)
             {
                 activeObject.Cancel();
-                ((CBase)activeObject).Dispose();
+                activeObject.Dispose();
                 activeObject = null;
             }
         }
@@ -178,7 +178,7 @@ namespace Symbian.Net
             }
             finally
             {
-                ((CBase)activeObject).Dispose();
+                activeObject.Dispose();
                 activeObject = null;
             }
 

@@ -91,7 +91,7 @@ namespace Symbian.Net.Sockets
                 case System.Net.Sockets.SocketOptionName.TypeOfService:
                     return SocketOptionName.KSoIpTOS;
             }
-            throw new SocketException((int)WinsockError.WSAENOPROTOOPT, SocketOptionNotSupportedError);
+            throw new SocketException(WinsockError.WSAENOPROTOOPT, SocketOptionNotSupportedError);
         }
 
         private static SocketOptionName SocketLevelSocketOptionNameMap(System.Net.Sockets.SocketOptionName name)

@@ -84,8 +84,7 @@ namespace Symbian.Net.Sockets
             {
                 return SocketFlags.None;
             }
-            System.Exception exception = new NotImplementedException();
-            throw exception;
+            throw new NotImplementedException();
         }
 
         public static uint MapToSymbianIpv4Address(System.Net.IPAddress ipAddress)
@@ -99,7 +98,7 @@ namespace Symbian.Net.Sockets
             single = single >> 8;
             uint byte3 = single & 0xff;
             single = single >> 8;
-            return (uint)((((((byte0 << 8) + byte1) << 8) + byte2) << 8) + byte3);
+            return ((((((byte0 << 8) + byte1) << 8) + byte2) << 8) + byte3);
         }
 
         public static unsafe System.Net.IPAddress MapToIpv4Address(byte[] symbianAddress)
@@ -112,13 +111,13 @@ namespace Symbian.Net.Sockets
             }
 
             uint byte0 = addr & 0xff;
-            addr = (uint)addr >> 8;
+            addr = addr >> 8;
             uint byte1 = addr & 0xff;
-            addr = (uint)addr >> 8;
+            addr = addr >> 8;
             uint byte2 = addr & 0xff;
-            addr = (uint)addr >> 8;
+            addr = addr >> 8;
             uint byte3 = addr & 0xff;
-            addr = (uint)addr >> 8;
+            addr = addr >> 8;
             return new System.Net.IPAddress(((((((byte0 << 8) + byte1) << 8) + byte2) << 8) + byte3));
         }
 
@@ -179,14 +178,12 @@ namespace Symbian.Net.Sockets
                     }
             }
 
-            System.Exception exception = new NotImplementedException();
-            throw exception;
+            throw new NotImplementedException();
         }
 
         internal static System.Net.EndPoint CreateFromAddress(TSockAddr address)
         {
-            System.Net.EndPoint endPoint = CreateFromSocketAddress(address);
-            return endPoint;
+            return CreateFromSocketAddress(address);
         }
 
         internal static TIp6Mreq CreateFromMulticastOption(System.Net.Sockets.MulticastOption option)

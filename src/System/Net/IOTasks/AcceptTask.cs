@@ -38,7 +38,7 @@ namespace System.Net.IOTasks
 		// Map the result of the asynchronous call to a return type.
 		protected override object Run(Symbian.Error status) {
 			if (status != Symbian.Error.KErrNone) {
-				((IDisposable) _rsocket).Dispose ();
+				_rsocket.Dispose ();
 				Utility.MapSocketErrorToSocketException ((int) status);
 			}
 

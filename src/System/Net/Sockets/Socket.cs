@@ -1770,7 +1770,7 @@ namespace System.Net.Sockets
 				{
 					CloseSecureSocket();	
 				}
-				((IDisposable) rsocket).Dispose();
+				rsocket.Dispose();
 				closed = true;
 			}
 			disposed = true;
@@ -1801,9 +1801,7 @@ namespace System.Net.Sockets
 			asyncSecureHandshakeTask = new SecureHandshakeTask(csecureSocket, 
 					Encoding.ASCII.GetBytes(secureSocketHostname));
 
-			IAsyncResult handshakeInProgress = asyncSecureHandshakeTask.BeginInvoke(callback, state);
-			
-			return handshakeInProgress;
+			return asyncSecureHandshakeTask.BeginInvoke(callback, state);
 		}
 		
 		internal
