@@ -87,7 +87,7 @@ namespace System.Net.Sockets
 		int GetAvailable()
 		{
 			int	available = 0;
-			int	err = rsocket.GetOpt(7u, 1u, ref available);
+			int	err = rsocket.GetOpt((uint) Symbian.Net.Sockets.SocketOptionName.KSOReadBytesPending, (uint) Symbian.Net.Sockets.SocketOptionLevel.Socket, ref available);
 			Utility.MapSocketErrorToSocketException(err);
 			
 			return (available);
@@ -1461,8 +1461,8 @@ namespace System.Net.Sockets
 				(opt.Level == Symbian.Net.Sockets.SocketOptionLevel.Ip))
 			{
 				Utility.MapSocketErrorToSocketException
-					(rsocket.SetOpt(1026u, 
-									 256u,
+					(rsocket.SetOpt((uint) Symbian.Net.Sockets.SocketOptionName.KSoRawMode, 
+									 (uint) Symbian.Net.Sockets.SocketOptionLevel.Ip,
 									 1)
 					);
 			}
