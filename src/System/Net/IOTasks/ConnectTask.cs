@@ -13,7 +13,7 @@ namespace System.Net.IOTasks
 	// for connecting to an end point.
 	// <remarks>
 	// This class inherits from <see cref="Symbian.Net.ActiveIOTask"/>, and will be
-	// executed asynchronously using its <see cref="Symbian.Net.IIOTask"/> interface.
+	// executed asynchronously using its <see cref="Symbian.Net.ActiveIOTask.BeginInvoke"/> interface.
 	// </remarks>
 	internal class ConnectTask : ActiveIOTask
 	{

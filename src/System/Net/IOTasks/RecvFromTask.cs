@@ -14,7 +14,7 @@ namespace System.Net.IOTasks
 	// for receiving data from sockets.
 	// <remarks>
 	// This class inherits from <see cref="Symbian.Net.ActiveIOTask"/>, and will be
-	// executed asynchronously using its <see cref="Symbian.Net.IIOTask"/> interface.
+	// executed asynchronously using its <see cref="Symbian.Net.ActiveIOTask.BeginInvoke"/> interface.
 	// </remarks>
 	
 	internal class RecvFromTask : ActiveIOTask

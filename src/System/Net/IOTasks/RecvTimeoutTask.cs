@@ -13,8 +13,8 @@ namespace System.Net.IOTasks
 	// for receiving data from sockets with timeout.
 	// <remarks>
 	// This class inherits from <see cref="Symbian.Net.TimeoutActiveIOTask"/>, and will be
-	// executed asynchronously using its <see cref="Symbian.Net.IIOTask"/> interface or
-	// with the maximum timeout using its <see cref="Symbian.Net.IIOTask"/> interface.
+	// executed asynchronously using its <see cref="Symbian.Net.TimeoutActiveIOTask.BeginInvoke"/> interface or
+	// with the maximum timeout using its <see cref="Symbian.Net.TimeoutActiveIOTask.Invoke"/> interface.
 	// </remarks>
 	
 	internal class RecvTimeoutTask : TimeoutActiveIOTask

@@ -12,7 +12,7 @@ namespace System.Net.IOTasks
 	// for sending data over a secure socket with timeout.
 	// <remarks>
 	// This class inherits from <see cref="Symbian.Net.TimeoutActiveIOTask"/>, and will be
-	// executed asynchronously using its <see cref="Symbian.Net.IIOTask"/> interface.
+	// executed asynchronously using its <see cref="Symbian.Net.TimeoutActiveIOTask.BeginInvoke"/> interface.
 	// </remarks>
 	
 	internal class SecureSendTimeoutTask : TimeoutActiveIOTask
